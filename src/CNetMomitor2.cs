@@ -295,6 +295,12 @@ namespace MyLib2018
                     AskGetCmd(recCmd, "+STACH1:", SetGetStaCh);
                     timeRead = TimeReadState.TimeReadEn;
                     break;
+                case enExeStatus.GETTIMESWASK:
+                    AskGetCmd(recCmd, "+TIMESW:", GetTimeSW);
+                    break;
+                case enExeStatus.GETTIMESW2ASK:
+                    AskGetCmd(recCmd, "+TIMESW:", GetTimeSW2);
+                    break;
 
                 case enExeStatus.SETDHCPASK:
                     AskSendSetCmd(recCmd);
