@@ -164,8 +164,9 @@ namespace MyLib2018
         }
 
         /// <summary>
-        /// Runs forever on a background thread; every reply is routed by the current exeStatus, so
-        /// a late reply from an earlier step is handled as if it answered the step now set.
+        /// Runs forever on a background thread, which no exception ends; every reply is routed by
+        /// the current exeStatus, so a late reply from an earlier step is handled as if it answered
+        /// the step now set.
         /// </summary>
         public static void ClientRecThread()
         {
@@ -173,42 +174,50 @@ namespace MyLib2018
 
             while (true)
             {
-                byte[] recData = udp.Receive(ref anyIpPort);
-                string recCmd = MyConvert.ByteArrayToString(recData);
-
-                // A reply must hold at least "<" plus a 17-character MAC; shorter or undecodable
-                // packets are dropped before Substring can throw.
-                if (recCmd == null || recCmd.Length < 18)
-                    continue;
-
-                // Characters 1..17 are the device MAC, e.g. "<AA:BB:CC:DD:EE:FF>,..." gives
-                // "AA:BB:CC:DD:EE:FF".
-                string mac = recCmd.Substring(1, 17);
-                // During discovery every device answers the broadcast, so replies are matched by
-                // content rather than by step: the AT "OK" registers the device and asks its name,
-                // the name reply asks link state, and link state refreshes the list row.
-                if (exeStatus == enExeStatus.RADIO)
+                try
                 {
-                    if (recCmd.Contains("OK\r\n"))
+                    byte[] recData = udp.Receive(ref anyIpPort);
+                    string recCmd = MyConvert.ByteArrayToString(recData);
+
+                    // A reply must hold at least "<" plus a 17-character MAC; shorter or undecodable
+                    // packets are dropped before Substring can throw.
+                    if (recCmd == null || recCmd.Length < 18)
+                        continue;
+
+                    // Characters 1..17 are the device MAC, e.g. "<AA:BB:CC:DD:EE:FF>,..." gives
+                    // "AA:BB:CC:DD:EE:FF".
+                    string mac = recCmd.Substring(1, 17);
+                    // During discovery every device answers the broadcast, so replies are matched by
+                    // content rather than by step: the AT "OK" registers the device and asks its name,
+                    // the name reply asks link state, and link state refreshes the list row.
+                    if (exeStatus == enExeStatus.RADIO)
                     {
-                        AskRadioAT(recCmd,  mac, anyIpPort.Address.ToString());
-                        Thread.Sleep(10);
-                        GetDeviceName(mac, anyIpPort.Address.ToString());
+                        if (recCmd.Contains("OK\r\n"))
+                        {
+                            AskRadioAT(recCmd,  mac, anyIpPort.Address.ToString());
+                            Thread.Sleep(10);
+                            GetDeviceName(mac, anyIpPort.Address.ToString());
+                        }
+                        else if (recCmd.Contains("+NAME:"))
+                        {
+                            Thread.Sleep(10);
+                            AskGetDeviceName(recCmd, mac);
+                        }
+                        else if (recCmd.Contains("+PINGSTAT:"))
+                        {
+                            AskGetLinkStat(recCmd, mac);
+                        }
                     }
-                    else if (recCmd.Contains("+NAME:"))
+                    else
                     {
-                        Thread.Sleep(10);
-                        AskGetDeviceName(recCmd, mac);
-                    }
-                    else if (recCmd.Contains("+PINGSTAT:"))
-                    {
-                        AskGetLinkStat(recCmd, mac);
-                    }
+                        ProssData(mac, anyIpPort.Address.ToString(),recCmd);
+                    }               
                 }
-                else
+                catch (Exception)
                 {
-                    ProssData(mac, anyIpPort.Address.ToString(),recCmd);
-                }               
+                    // A socket error or a failing UI delegate loses this reply only; the loop
+                    // keeps receiving.
+                }
             }
         }
 

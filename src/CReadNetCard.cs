@@ -26,6 +26,7 @@ namespace MyLib2018
         public static void GetNetworkInterfaceMessage()
         {
             Debug.Print("<<====================输出网卡信息====================>>");
+            _nciList.Clear();
             NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
 
             foreach (NetworkInterface ni in interfaces)
@@ -62,6 +63,7 @@ namespace MyLib2018
                     Debug.Print("fMediaSubType:" + fMediaSubType + ",fPnpInstanceID:" + fPnpInstanceID);
 
                     nci.fCardType = strNetWorkCardType;
+                    registryKey.Close();
                 }
 
                 nci.adapter.Id = ni.Id;
@@ -125,6 +127,7 @@ namespace MyLib2018
                             }
                         }
                     }  
+                    registryKey.Close();
                 } 
             } 
 

@@ -172,6 +172,17 @@ namespace MyLib2018.Tests
         }
 
         [Fact]
+        public void ReceivingGoesOnAfterADelegateThrows()
+        {
+            CNetMomitor2.SetGetLinkStat = val => { throw new InvalidOperationException("window closed"); };
+            CNetMomitor2.SendGetCmd(Mac1, "127.0.0.1", "AT+PINGSTAT=?\r\n", enExeStatus.GETLINKSTATASK);
+            Assert.True(WaitFor(() => displayed.Any(msg => msg.Contains("+PINGSTAT:"))));
+
+            CNetMomitor2.ReadTimeSw();
+            Assert.True(WaitFor(() => got.ContainsKey("TIMESW")));
+        }
+
+        [Fact]
         public void StringValIsTheTextAfterTheColonUpToTheReturn()
         {
             Assert.Equal("Module1", CNetMomitor2.GetStringVal("<" + Mac1 + ">,+NAME:Module1\r\n"));

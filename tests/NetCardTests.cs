@@ -50,7 +50,6 @@ namespace MyLib2018.Tests
         public void AdapterIsListedWithItsTypeFromTheRegistry(string pnpInstanceID, int mediaSubType, string cardType)
         {
             WriteConnection(pnpInstanceID, mediaSubType);
-            CReadNetCard._nciList.Clear();
             CReadNetCard.GetNetworkInterfaceMessage();
 
             NetCardInfo nci = CReadNetCard._nciList.Single(n => n.adapter.Id == ni.Id);
@@ -73,7 +72,6 @@ namespace MyLib2018.Tests
         [Fact]
         public void LocalMacIsTheSelectedAdaptersAddress()
         {
-            CReadNetCard._nciList.Clear();
             CReadNetCard.GetNetworkInterfaceMessage();
 
             CSimpleNetInfo sni = new CSimpleNetInfo();
