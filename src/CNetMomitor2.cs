@@ -54,20 +54,20 @@ namespace MyLib2018
         /// </summary>
         public static string GetLocalMAC(CSimpleNetInfo sni)
         {
-            string locaMac = "00:00:00:00:00:00";
+            string localMac = "00:00:00:00:00:00";
             
             foreach (NetCardInfo info in CReadNetCard._nciList) 
             {
                 if (sni.Description == info.adapter.Description)
                 {
                     string str = info.adapter.GetPhysicalAddress;
-                    locaMac = str.Substring(0, 2) + ":" + str.Substring(2, 2) + ":"
+                    localMac = str.Substring(0, 2) + ":" + str.Substring(2, 2) + ":"
                             + str.Substring(4, 2) + ":" + str.Substring(6, 2) + ":" + str.Substring(8, 2) + ":" + str.Substring(10, 2);
                     break;
                 }
             }
 
-            return locaMac;
+            return localMac;
         }
 
         public static void ClearDicCDviceInfo()
@@ -448,7 +448,7 @@ namespace MyLib2018
         {
             IPEndPoint point = new IPEndPoint(IPAddress.Parse(_radioIP), 5000);
 
-            string atCmd = "<" + mac + ">,<" + GetLocalMAC(csni) + ">,AT+NAME=?\r\n"; ;
+            string atCmd = "<" + mac + ">,<" + GetLocalMAC(csni) + ">,AT+NAME=?\r\n";
 
             byte[] sendBytes = MyConvert.StringToByteArray(atCmd);
             udp.Send(sendBytes, sendBytes.Length, point);
