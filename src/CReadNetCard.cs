@@ -67,7 +67,7 @@ namespace MyLib2018
                 }
 
                 nci.adapter.Id = ni.Id;
-                nci.adapter.Name = ni.Name.ToString();
+                nci.adapter.Name = ni.Name;
                 nci.adapter.Description = ni.Description;
                 nci.adapter.NetworkInterfaceType = ni.NetworkInterfaceType.ToString();
                 nci.adapter.IsReceiveOnly = ni.IsReceiveOnly.ToString();
@@ -85,8 +85,7 @@ namespace MyLib2018
                     if (uni.Address.AddressFamily == AddressFamily.InterNetwork)
                     {
                         Debug.WriteLine("Ip Address .......... : {" + uni.Address.ToString() + "}");
-                        string strAddr = uni.Address.ToString();
-                        nci.IPv4List.Add(strAddr);
+                        nci.IPv4List.Add(uni.Address.ToString());
                     }
                 }
                 Debug.WriteLine(@"");
